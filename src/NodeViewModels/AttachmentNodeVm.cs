@@ -23,7 +23,7 @@ namespace PwdiProjectPresentation.NodeViewModels
             get { return _parent as AttachmentsNodeVm; }
         }
 
-        public AttachmentNodeVm(BaseTreeNodeWithCommandsVm parent, Attachment attachment, IProjectHolder ph)
+        public AttachmentNodeVm(BaseTreeNodeWithCommandsVm parent, Attachment attachment, ProjectPresentationDocument.IProjectHolder ph)
             : base(parent, null, ph)
         {
             Image = "/PwdiProjectPresentation;component/Images/attachment.png";

@@ -13,7 +13,6 @@ using PwdiProjectPresentationDms;
 using PwdiProjectPresentation.Controls;
 using PwdiProjectPresentation.Editors;
 using PwdiProjectPresentation.Messages;
-using PwdiProjectPresentation.MyStorage;
 using PwdiProjectPresentation.ProjectPresentation;
 using PwdiProjectPresentation.ProjectShare;
 using PwdiProjectPresentation.Utils;
@@ -29,7 +28,7 @@ namespace PwdiProjectPresentation.NodeViewModels
         private ProjectItem Pitem => Object as ProjectItem;
         private BitmapSource _preview;
 
-        public ItemNodeViewModel(BaseTreeNodeWithCommandsVm parent, ProjectItem item, IProjectHolder ph) : base(parent, item, ph)
+        public ItemNodeViewModel(BaseTreeNodeWithCommandsVm parent, ProjectItem item, ProjectPresentationDocument.IProjectHolder ph) : base(parent, item, ph)
         {
             Image = "/PwdiProjectPresentation;component/Images/attachment.png";
             UpdateMappingState();
@@ -268,7 +267,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                             {
                                 // Clearing the parent's cached children makes its Children getter
                                 // rebuild the list without this item on the next read.
-                                parent._children = null;
+                                _parent._children = null;
                                 _parent.OnPropertyChanged(PropertySupport.ExtractPropertyName(() => Children));
                             }
                         }
@@ -495,7 +494,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                     _ph.RaiseCurrentObjectUpdated(null);
                     if (_parent != null)
                     {
-                        parent._children = null;
+                        _parent._children = null;
                         _parent.OnPropertyChanged(PropertySupport.ExtractPropertyName(() => Children));
                     }
                 }
