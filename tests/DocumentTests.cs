@@ -85,5 +85,28 @@ namespace PwdiProjectPresentation.Tests
             source.ConnectedProjectId = "p2";
             Assert.Equal(2, new ProjectAttrReader(source).Attributes.Count);
         }
+    
+        [Fact]
+        public void SyncingAFolderAddsTheDocumentsItLacksAndFetchingBringsThemHere()
+        {
+            var updates = Path.Combine(_dir, "dms", "Work", "Updates");
+            Directory.CreateDirectory(updates);
+            File.WriteAllText(Path.Combine(updates, "plan.dgn#1"), "one");
+            File.WriteAllText(Path.Combine(updates, "plan.dgn#2"), "two");
+            Dms.Provider = new Dms(Path.Combine(_dir, "dms"), Path.Combine(_dir, "work"));
+            var document = new ProjectDocument(Path.Combine(_dir, "p.xml"));
+            var folder = new ProjectFolder { FolderRole = FolderRole.Update, Project = document.Project, MappedRepositoryFolder = new RepositoryObjectRef { RepositoryId = "Work/Updates" } };
+            document.Project.Folders.Add(folder);
+
+            document.SyncFolder(folder, false);
+            document.SyncFolder(folder, false);
+
+            Assert.Equal(new[] { "dms://dms/Work/Updates/plan.dgn#1", "dms://dms/Work/Updates/plan.dgn#2" }, folder.Items.Select(i => i.Document.RepositoryPath));
+            var v2 = folder.Items[1];
+            Assert.Equal(new[] { folder.Items[0] }, v2.GetOtherVersions());
+            Assert.Null(v2.GetLocalPath(false));
+            Assert.Equal("two", File.ReadAllText(document.GetMappedPath(v2, true, out var found)));
+            Assert.True(found);
+        }
     }
 }

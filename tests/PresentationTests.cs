@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PwdiProject;
+using PwdiProjectPresentation.Browsers;
 using PwdiProjectPresentation.Editors;
 using PwdiProjectPresentation.Links;
 using PwdiProjectPresentation.ObservableCommands;
@@ -101,6 +102,20 @@ namespace PwdiProjectPresentation.Tests
             Assert.Equal(master.Attachments, reloader.Reloaded);
             Assert.Equal(new[] { v1.ParentFolder }, vm.AffectedLocations);
             Assert.Equal(new[] { master }, vm.AffectedMasters);
+        }
+    
+        [Fact]
+        public void ItemBrowserOffersOnlyMappedItemsForChoosing()
+        {
+            var project = ModelTests.Sample(out _, out _, out var master);
+            master.ParentFolder.Add(new ProjectItem { Name = "unmapped" });
+            var vm = new BrowserVm { Project = project, ShowProjectItems = true, OnlyMappedAllowed = true, OnlyItemsSelectable = true };
+
+            var main = vm.Nodes[0];
+            Assert.False(main.IsSelectable);
+            Assert.Same(master, main.Children.Single().Object);
+            Assert.True(main.Children.Single().IsSelectable);
+            Assert.Empty(new BrowserVm { Project = project }.Nodes[0].Children);
         }
     }
 }
