@@ -16,9 +16,9 @@ namespace PwdiProjectPresentation.Example
     public class Host : ICommandObserver, ILinkReloader
     {
         /// <summary>
-        /// The documents opened, with the time each local copy was taken.
+        /// The documents opened, with the local copy each was opened from and its time then.
         /// </summary>
-        private readonly Dictionary<ProjectItem, DateTime> _opened = new Dictionary<ProjectItem, DateTime>();
+        private readonly Dictionary<ProjectItem, KeyValuePair<string, DateTime>> _opened = new Dictionary<ProjectItem, KeyValuePair<string, DateTime>>();
 
         public List<string> SupportedPrinters
         {
@@ -35,7 +35,7 @@ namespace PwdiProjectPresentation.Example
             var item = parameter as ProjectItem ?? (parameter as AttachmentNodeVm)?.Attachment.ProjectItem;
             var path = item?.GetLocalPath(true);
             if (string.IsNullOrEmpty(path)) return;
-            _opened[item] = File.GetLastWriteTimeUtc(path);
+            _opened[item] = new KeyValuePair<string, DateTime>(path, File.GetLastWriteTimeUtc(path));
             Process.Start(path);
         }
 
@@ -50,7 +50,7 @@ namespace PwdiProjectPresentation.Example
         public List<NamedObject> GetMastersWithNotSaveLinksTo(List<ProjectItem> items)
         {
             return items.SelectMany(OpenedLinking).Distinct()
-                .Where(o => File.GetLastWriteTimeUtc(o.GetLocalPath(false)) != _opened[o]).ToList<NamedObject>();
+                .Where(o => File.GetLastWriteTimeUtc(_opened[o].Key) != _opened[o].Value).ToList<NamedObject>();
         }
 
         public int GetUsagesInActiveDocumentsCount(ProjectItem item)
