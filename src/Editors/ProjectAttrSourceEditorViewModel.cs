@@ -299,11 +299,11 @@ namespace PwdiProjectPresentation.Editors
                 // Only an online project with no work area is read on a worker thread. Every other
                 // case reads synchronously on the calling thread.
                 this.AttributesAreLoading = true;
-                // Items are added through ProjectAttrSourceWindow's Dispatcher because the bound
-                // collection must change on the UI thread. That window must be set before this
-                // path runs.
+                // Items are added through the calling (UI) thread's Dispatcher, taken here,
+                // because the bound collection must change on the UI thread.
+                var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
                 Task.Factory.StartNew(() => reader.Attributes).ContinueWith(
-                    t => this.ProjectAttrSourceWindow.Dispatcher.Invoke(
+                    t => dispatcher.Invoke(
                         (Action) (() =>
                         {
                             foreach (var attribute in t.Result)
