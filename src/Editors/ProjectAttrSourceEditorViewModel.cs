@@ -22,6 +22,7 @@ namespace PwdiProjectPresentation.Editors
         private ProjectAttributesSource _projectAttrSource;
         private string _name;
         private bool _attributesAreLoading;
+        private int _attributesLoad;
 
         #endregion
 
@@ -286,11 +287,12 @@ namespace PwdiProjectPresentation.Editors
 
         /// <summary>
         /// Rebuilds the preview from the current id and work area. The list is cleared first, so a
-        /// removed source shows no attributes.
+        /// removed source shows no attributes, and a load that an earlier call started adds nothing.
         /// </summary>
         private void PopulateAttributes()
         {
             AtttributesWithValues.Clear();
+            var load = ++_attributesLoad;
             var reader = new ProjectAttrReader(new ProjectAttributesSource() { ConnectedProjectId = this.ConnectedProjectId, WorkArea = this.WorkArea });
 
             // if we are opening a ConnectProject wait for the list to be ready
@@ -306,10 +308,15 @@ namespace PwdiProjectPresentation.Editors
                     t => dispatcher.Invoke(
                         (Action) (() =>
                         {
-                            foreach (var attribute in t.Result)
-                            {
-                                this.AtttributesWithValues.Add(new AttributeWithValue(attribute));
-                            }
+                            // A later call has rebuilt the list; this load's attributes are not its own.
+                            if (load != _attributesLoad) return;
+                            if (t.IsFaulted)
+                                Ump.Provider.MsgBox(t.Exception.GetBaseException().Message, LocalizedStrings.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                            else
+                                foreach (var attribute in t.Result)
+                                {
+                                    this.AtttributesWithValues.Add(new AttributeWithValue(attribute));
+                                }
 
                             // Cleared only after all items are added, so AttributesAreReady
                             // becomes true together with the full list.
@@ -319,6 +326,8 @@ namespace PwdiProjectPresentation.Editors
             }
             else
             {
+                // An earlier load, if one runs, no longer fills the list, so it is not loading.
+                this.AttributesAreLoading = false;
                 foreach (var attribute in reader.Attributes)
                 {
                     this.AtttributesWithValues.Add(new AttributeWithValue(attribute));
