@@ -47,7 +47,8 @@ namespace PwdiProjectPresentation
         ReloadAll,
         ManageLinksVersions,
         Create,
-        Edit
+        Edit,
+        DocumentProperties
     }
 
     /// <summary>

@@ -332,9 +332,10 @@ namespace PwdiProjectPresentation.NodeViewModels
                                 // method returns and the lock is released without an update.
                                 var master = _ph.ProjectDocument.Project.ItemsFlat.FirstOrDefault(it => it.Id == Attachment.MasterObject.Id);
                                 if (master == null) return;
-                                Attachment =
+                                var attachment =
                                     master.Attachments.FirstOrDefault(at => at.Id == Attachment.Id);
-                                if (Attachment == null) return;
+                                if (attachment == null) return;
+                                Attachment = attachment;
                                 // The lookup is repeated after the lock is taken, so the item
                                 // assigned comes from the project as it stands under the lock, not
                                 // from the search made before the prompt.
@@ -361,7 +362,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                 // Source items are refreshed through the project document's mapped path. Other
                 // items only need a local path to resolve, and passing true is presumably what
                 // fetches the local copy.
-                if (Attachment.ProjectItem.ParentFolder.FolderRole == FolderRole.Sources)
+                if (Attachment.ProjectItem.ParentFolder != null && Attachment.ProjectItem.ParentFolder.FolderRole == FolderRole.Sources)
                 {
                     _ph.ProjectDocument.GetMappedPath(Attachment.ProjectItem, true, out res);
                 }

@@ -180,9 +180,9 @@ namespace PwdiProjectPresentation.NodeViewModels
                 {
                     bool isProjectStoredElement;
                     // Items in a ProjectDocument folder are fetched through the document's mapped
-                    // path, all others through their own local path. The returned paths are
-                    // discarded.
-                    if (a.ProjectItem.ParentFolder.FolderRole == FolderRole.ProjectDocument)
+                    // path, all others, those without a folder too, through their own local path.
+                    // The returned paths are discarded.
+                    if (a.ProjectItem.ParentFolder != null && a.ProjectItem.ParentFolder.FolderRole == FolderRole.ProjectDocument)
                         _ph.ProjectDocument.GetMappedPath(a.ProjectItem, true, out isProjectStoredElement);
                     else
                         a.ProjectItem.GetLocalPath(true);

@@ -196,7 +196,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                 {
                     Name = LocalizedStrings.ItemNodeViewModel_UpdateContextMenu_Document_properties___,
                     Parameter = Object,
-                    ItemCommand = new ObservableCommand(DocumentPropertiesCmdCanExecute, DocumentPropertiesCmdExecute, Object, CommandId.ShowInExplorer)
+                    ItemCommand = new ObservableCommand(DocumentPropertiesCmdCanExecute, DocumentPropertiesCmdExecute, Object, CommandId.DocumentProperties)
                 });
             }
 
@@ -252,10 +252,8 @@ namespace PwdiProjectPresentation.NodeViewModels
                             MessageBoxButton.YesNo, 
                             MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
-                        // NeedUpdate is set even if HandleDeleteThisItem later returns false
-                        // because the user declined at the linked-projects prompt.
-                        projectLocker.NeedUpdate = true;
-
+                        // NeedUpdate is set only once HandleDeleteThisItem has removed the item,
+                        // not when the user declined at the linked-projects prompt.
                         if (HandleDeleteThisItem())
                         {
                             projectLocker.NeedUpdate = true;
@@ -278,9 +276,8 @@ namespace PwdiProjectPresentation.NodeViewModels
 
         public bool ShowInExplorerCmdCanExecute(object parameter)
         {
-            // Local items get the Show in explorer menu entry, but this check returns false for
-            // them, so the command stays disabled.
-            return Pitem.IsPwMapped || Pitem.IsProjectShareMapped;
+            // The same items that get the Show in explorer menu entry.
+            return Pitem.IsPwMapped || Pitem.IsProjectShareMapped || Pitem.IsLocallyMapped;
         }
 
         public void ShowInExplorerCmdExecute(object parameter)
