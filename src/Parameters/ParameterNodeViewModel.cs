@@ -1,11 +1,6 @@
 using System;
 using System.Windows;
 using System.Collections.ObjectModel;
-using s = System.String;
-using c = System.Char;
-using i = System.Int32;
-using d = System.Double;
-using o = System.Object;
 using PwdiProject;
 using PwdiProjectPresentation.NodeViewModels;
 

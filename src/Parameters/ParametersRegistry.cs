@@ -1,10 +1,5 @@
 using System;
 using System.Collections.Generic;
-using s = System.String;
-using c = System.Char;
-using i = System.Int32;
-using d = System.Double;
-using o = System.Object;
 using PwdiProject;
 
 namespace PwdiProjectPresentation.Parameters
