@@ -116,7 +116,7 @@ namespace PwdiProjectPresentation.Editors
             }
 
             // update name if not other has been chosen.
-            if (!string.IsNullOrEmpty(Name) == false)
+            if (string.IsNullOrEmpty(Name))
             {
                 Name = projName;
             }
@@ -153,7 +153,7 @@ namespace PwdiProjectPresentation.Editors
             }
 
             // update name if not other has been chosen.
-            if (!string.IsNullOrEmpty(Name) == false)
+            if (string.IsNullOrEmpty(Name))
             {
                 // Set before WorkArea is built below, because OriginalName takes this value.
                 Name = PwdiProjectPresentationDms.Dms.Provider.Folder.GetName(folderId);
