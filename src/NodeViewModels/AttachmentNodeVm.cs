@@ -28,7 +28,7 @@ namespace PwdiProjectPresentation.NodeViewModels
         {
             Image = "/PwdiProjectPresentation;component/Images/attachment.png";
             Attachment = attachment;
-            UpdateItemPResentation();
+            UpdateItemPresentation();
             UpdateContextMenu();
         }
 
@@ -36,7 +36,7 @@ namespace PwdiProjectPresentation.NodeViewModels
         /// At most one mapping flag is set, chosen by repository type. The flags are never cleared
         /// here, so calling this again after a relink can leave an earlier flag set.
         /// </summary>
-        private void UpdateItemPResentation()
+        private void UpdateItemPresentation()
         {
             if (Attachment.ProjectItem != null && Attachment.ProjectItem.Document != null)
             {
@@ -101,7 +101,7 @@ namespace PwdiProjectPresentation.NodeViewModels
 
 
             // Share-mapped documents and versions are only offered read-only opening. This relies
-            // on UpdateItemPResentation having run before this method, which the constructor order
+            // on UpdateItemPresentation having run before this method, which the constructor order
             // ensures.
             if (IsProjectShareMapped || IsVersion)
             {
@@ -343,7 +343,7 @@ namespace PwdiProjectPresentation.NodeViewModels
                                 Attachment.ProjectItem = item;
                                 locker.NeedUpdate = true;
                             }
-                            UpdateItemPResentation();
+                            UpdateItemPresentation();
                             UpdateContextMenu();
                         }
                         else
